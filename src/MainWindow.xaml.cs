@@ -385,6 +385,11 @@ public partial class MainWindow : Window
         lblFileName.Text = Path.GetFileName(path);
         lblFileInfo.Text = T("loading");
         btnConvert.IsEnabled = false;
+        if (!string.IsNullOrEmpty(_customOutputPath))
+        {
+            _customOutputPath = "";
+            btnPickFolder.Content = "📁 " + Path.GetFileName(_outFolder);
+        }
 
         mediaPlayer.Source = new Uri(path, UriKind.Absolute);
         mediaPlayer.Play();
@@ -783,6 +788,8 @@ public partial class MainWindow : Window
         if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
         _outFolder = dlg.SelectedPath;
         lblOutFolder.Text = _outFolder;
+        _customOutputPath = "";
+        btnPickFolder.Content = "📁 " + Path.GetFileName(_outFolder);
     }
 
     // ── Sliders ────────────────────────────────────────────────────────
