@@ -691,9 +691,9 @@ public partial class MainWindow : Window
             await Dispatcher.InvokeAsync(() =>
             {
                 thumbsCanvas.Children.Clear();
-                double cw2 = Math.Max(1, timelineCanvas.ActualWidth);
-                double ch2 = Math.Max(1, timelineCanvas.ActualHeight - 14);
-                double slotW = cw2 / count;
+                double cw = Math.Max(1, timelineCanvas.ActualWidth);
+                double ch = Math.Max(1, timelineCanvas.ActualHeight - 14);
+                double slotW = cw / count;
 
                 foreach (var (idx, bmp) in bitmaps)
                 {
@@ -701,7 +701,7 @@ public partial class MainWindow : Window
                     {
                         Source = bmp,
                         Width = slotW,
-                        Height = ch2,
+                        Height = ch,
                         Stretch = Stretch.UniformToFill,
                     };
                     System.Windows.Media.RenderOptions.SetBitmapScalingMode(img, System.Windows.Media.BitmapScalingMode.Linear);
@@ -709,8 +709,8 @@ public partial class MainWindow : Window
                     thumbsCanvas.Children.Add(img);
                 }
 
-                thumbsCanvas.Width = cw2;
-                thumbsCanvas.Height = ch2;
+                thumbsCanvas.Width = cw;
+                thumbsCanvas.Height = ch;
                 UpdateTimelineCanvas();
             });
         }
@@ -943,8 +943,8 @@ public partial class MainWindow : Window
                 var vf = new System.Text.StringBuilder();
                 if (fadeIn > 0)
                 {
-                    string fadeInStart = fadeIn.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
-                    vf.Append($"fade=t=in:st=0:d={fadeInStart}");
+                    string fadeInDur = fadeIn.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+                    vf.Append($"fade=t=in:st=0:d={fadeInDur}");
                 }
                 if (fadeOut > 0)
                 {
@@ -968,8 +968,8 @@ public partial class MainWindow : Window
                     var af = new System.Text.StringBuilder();
                     if (fadeIn > 0)
                     {
-                        string afStart = fadeIn.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
-                        af.Append($"afade=t=in:st=0:d={afStart}");
+                        string afInDur = fadeIn.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+                        af.Append($"afade=t=in:st=0:d={afInDur}");
                     }
                     if (fadeOut > 0)
                     {
