@@ -673,9 +673,8 @@ public partial class MainWindow : Window
                 if (!File.Exists(file)) continue;
                 try
                 {
-                    byte[] bmpData = File.ReadAllBytes(file);
                     var bmp = new System.Windows.Media.Imaging.BitmapImage();
-                    using var ms = new System.IO.MemoryStream(bmpData);
+                    using var ms = new System.IO.MemoryStream(File.ReadAllBytes(file));
                     bmp.BeginInit();
                     bmp.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                     bmp.StreamSource = ms;
@@ -884,8 +883,7 @@ public partial class MainWindow : Window
 
         try
         {
-            var timeDur = end - start;
-            var totalSec = timeDur.TotalSeconds;
+            var totalSec = (end - start).TotalSeconds;
 
             // Snapshot values
             double fadeIn = pro ? sliderFadeIn.Value : 0;
@@ -949,8 +947,7 @@ public partial class MainWindow : Window
                 if (fadeOut > 0)
                 {
                     if (vf.Length > 0) vf.Append(',');
-                    double fadeOutStartSec = totalSec - fadeOut;
-                    string fadeOutStart = fadeOutStartSec.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+                    string fadeOutStart = (totalSec - fadeOut).ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
                     string fadeOutDur = fadeOut.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
                     vf.Append($"fade=t=out:st={fadeOutStart}:d={fadeOutDur}");
                 }
@@ -974,8 +971,7 @@ public partial class MainWindow : Window
                     if (fadeOut > 0)
                     {
                         if (af.Length > 0) af.Append(',');
-                        double afOutStartSec = totalSec - fadeOut;
-                        string afOutStart = afOutStartSec.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+                        string afOutStart = (totalSec - fadeOut).ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
                         string afOutDur = fadeOut.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
                         af.Append($"afade=t=out:st={afOutStart}:d={afOutDur}");
                     }
@@ -1273,7 +1269,7 @@ public partial class MainWindow : Window
         Application.Current.Resources.MergedDictionaries.Add(dict);
 
         if (btnTheme != null)
-            btnTheme.Content = (string)Application.Current.Resources["ThemeIcon"];
+            btnTheme.Content = Application.Current.Resources["ThemeIcon"];
 
         if (btnLangSK != null)
             UpdateLangButtons();
@@ -1290,8 +1286,7 @@ public partial class MainWindow : Window
         try
         {
             if (!File.Exists(SettingsPath)) return;
-            var lines = File.ReadAllLines(SettingsPath);
-            foreach (var line in lines)
+            foreach (var line in File.ReadAllLines(SettingsPath))
             {
                 var parts = line.Split('=', 2);
                 if (parts.Length < 2) continue;
