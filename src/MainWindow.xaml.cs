@@ -674,7 +674,7 @@ public partial class MainWindow : Window
                 try
                 {
                     var bmp = new System.Windows.Media.Imaging.BitmapImage();
-                    using var ms = new System.IO.MemoryStream(File.ReadAllBytes(file));
+                    using var ms = new MemoryStream(File.ReadAllBytes(file));
                     bmp.BeginInit();
                     bmp.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                     bmp.StreamSource = ms;
@@ -703,7 +703,7 @@ public partial class MainWindow : Window
                         Height = ch,
                         Stretch = Stretch.UniformToFill,
                     };
-                    System.Windows.Media.RenderOptions.SetBitmapScalingMode(img, System.Windows.Media.BitmapScalingMode.Linear);
+                    RenderOptions.SetBitmapScalingMode(img, BitmapScalingMode.Linear);
                     Canvas.SetLeft(img, idx * slotW);
                     thumbsCanvas.Children.Add(img);
                 }
@@ -780,7 +780,7 @@ public partial class MainWindow : Window
 
     // ── Output folder ───────────────────────────────────────────────────
 
-    private void BtnOutFolder_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
+    private void BtnOutFolder_Click(object sender, MouseButtonEventArgs e)
     {
         using var dlg = new System.Windows.Forms.FolderBrowserDialog();
         dlg.Description = T("dlg_select_output_folder");
@@ -841,7 +841,7 @@ public partial class MainWindow : Window
         if (!FfmpegAvailable())
         { lblStatus.Text = T("err_ffmpeg"); return; }
 
-        string format = (comboFormat.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag?.ToString() ?? "mp4";
+        string format = (comboFormat.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "mp4";
 
         // Determine output path once and reuse for all encoding paths
         var ext = "." + format;
@@ -897,7 +897,7 @@ public partial class MainWindow : Window
             // GIF path
             if (isGif)
             {
-                var vfGif = new System.Text.StringBuilder();
+                var vfGif = new StringBuilder();
                 if (fadeIn > 0)
                     vfGif.Append($"fade=t=in:st=0:d={fadeIn.ToString("F2", System.Globalization.CultureInfo.InvariantCulture)},");
                 if (speed != 1.0)
@@ -931,14 +931,14 @@ public partial class MainWindow : Window
                 // Audio codec based on format
                 string audioCodec = format == "webm" ? "libopus" : "aac";
 
-                var extraArgs = new System.Text.StringBuilder(videoCodec);
+                var extraArgs = new StringBuilder(videoCodec);
 
                 // Remove audio if requested
                 if (noAudio) extraArgs.Append(" -an");
                 else extraArgs.Append($" -c:a {audioCodec}");
 
                 // Video filters: fade + speed
-                var vf = new System.Text.StringBuilder();
+                var vf = new StringBuilder();
                 if (fadeIn > 0)
                 {
                     string fadeInDur = fadeIn.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
@@ -962,7 +962,7 @@ public partial class MainWindow : Window
                 // Audio filters (skip if no audio)
                 if (!noAudio)
                 {
-                    var af = new System.Text.StringBuilder();
+                    var af = new StringBuilder();
                     if (fadeIn > 0)
                     {
                         string afInDur = fadeIn.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
@@ -1026,7 +1026,7 @@ public partial class MainWindow : Window
 
     private void BtnPickFolder_Click(object sender, RoutedEventArgs e)
     {
-        string format = (comboFormat.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag?.ToString() ?? "mp4";
+        string format = (comboFormat.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "mp4";
         string filter = format switch
         {
             "mp4" => "MP4 video|*.mp4",
@@ -1176,11 +1176,11 @@ public partial class MainWindow : Window
     private void UpdateLangButtons()
     {
         if (btnLangSK == null) return;
-        var active = new SolidColorBrush(System.Windows.Media.Color.FromRgb(220, 38, 38));
-        var white = System.Windows.Media.Brushes.White;
-        var trans = System.Windows.Media.Brushes.Transparent;
+        var active = new SolidColorBrush(Color.FromRgb(220, 38, 38));
+        var white = Brushes.White;
+        var trans = Brushes.Transparent;
         var subtitleColor = (Brush)Application.Current.Resources["ThemeSubtitle"];
-        var btnBorder = new SolidColorBrush(System.Windows.Media.Color.FromArgb(80, 252, 165, 165));
+        var btnBorder = new SolidColorBrush(Color.FromArgb(80, 252, 165, 165));
         var btnBorderThick = new Thickness(1);
 
         foreach (var (btn, code) in new[] {
@@ -1207,7 +1207,7 @@ public partial class MainWindow : Window
 
     private void BtnLang_Click(object sender, RoutedEventArgs e)
     {
-        if (sender is System.Windows.Controls.Button btn && btn.Tag is string code)
+        if (sender is Button btn && btn.Tag is string code)
             SetLang(code);
     }
 
@@ -1245,7 +1245,7 @@ public partial class MainWindow : Window
         {
             Directory.CreateDirectory(Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppDataDir));
-            File.WriteAllText(LangPath, _lang, System.Text.Encoding.UTF8);
+            File.WriteAllText(LangPath, _lang, Encoding.UTF8);
         }
         catch { }
     }
@@ -1354,7 +1354,7 @@ public partial class MainWindow : Window
 
     // ── Window closing ─────────────────────────────────────────────────
 
-    private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+    private void Window_Closing(object sender, CancelEventArgs e)
     {
         _cts?.Cancel();
         _previewTimer.Stop();
