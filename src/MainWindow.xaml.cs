@@ -617,14 +617,14 @@ public partial class MainWindow : Window
         int count = thumbsCanvas.Children.Count;
         if (count == 0 || w <= 0) return;
 
-        double slotW = w / count;
+        double slotW = w / 14; // the 14 frame slots of ExtractThumbnailsAsync
         for (int i = 0; i < count; i++)
         {
             if (thumbsCanvas.Children[i] is Image img)
             {
                 img.Width = slotW;
                 img.Height = h;
-                Canvas.SetLeft(img, i * slotW);
+                Canvas.SetLeft(img, (int)img.Tag * slotW);
             }
         }
         thumbsCanvas.Width = w;
@@ -689,6 +689,7 @@ public partial class MainWindow : Window
 
             await Dispatcher.InvokeAsync(() =>
             {
+                if (videoPath != _inputPath) return; // another video was loaded meanwhile
                 thumbsCanvas.Children.Clear();
                 double cw = Math.Max(1, timelineCanvas.ActualWidth);
                 double ch = Math.Max(1, timelineCanvas.ActualHeight - 14);
@@ -702,6 +703,7 @@ public partial class MainWindow : Window
                         Width = slotW,
                         Height = ch,
                         Stretch = Stretch.UniformToFill,
+                        Tag = idx,
                     };
                     RenderOptions.SetBitmapScalingMode(img, BitmapScalingMode.Linear);
                     Canvas.SetLeft(img, idx * slotW);
