@@ -19,6 +19,7 @@ public partial class MainWindow : Window
     private const string AppVersion = "1.2.8";
     private const string AppDataDir = "VideoTrimmer";
     private const string LicenseName = "license.dat";
+    private const int ThumbnailSlots = 14;
     private static readonly string[] LangCodes = { "sk", "en", "cz", "de" };
     private string LangPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppDataDir, "lang.dat");
 
@@ -617,7 +618,7 @@ public partial class MainWindow : Window
         int count = thumbsCanvas.Children.Count;
         if (count == 0 || w <= 0) return;
 
-        double slotW = w / 14; // the 14 frame slots of ExtractThumbnailsAsync
+        double slotW = w / ThumbnailSlots;
         for (int i = 0; i < count; i++)
         {
             if (thumbsCanvas.Children[i] is Image img)
@@ -655,7 +656,7 @@ public partial class MainWindow : Window
         try
         {
             // Extract 14 frames in parallel using separate ffmpeg processes per frame
-            const int count = 14;
+            const int count = ThumbnailSlots;
             var tasks = new System.Collections.Generic.List<Task>();
             for (int i = 0; i < count; i++)
             {
